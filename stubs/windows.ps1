@@ -42,6 +42,39 @@ function winget {
     Add-Content -LiteralPath $fichier $id
 }
 
+# Get-CimInstance : les classes que les scripts demandent, lues sur cette machine.
+function Get-CimInstance {
+    param([Parameter(Position = 0)] [string]$ClassName, [string]$Namespace)
+    switch ($ClassName) {
+        'Win32_OperatingSystem' {
+            $systeme = Get-Content /etc/os-release -Raw | ConvertFrom-StringData
+            $memoire = @{}
+            Get-Content /proc/meminfo | ForEach-Object { $nom, $valeur = $_ -split ':\s+'; $memoire[$nom] = [long]($valeur -replace ' kB') }
+            [pscustomobject]@{ Caption = $systeme.PRETTY_NAME.Trim('"'); Version = Get-Content /proc/sys/kernel/osrelease
+                TotalVisibleMemorySize = $memoire.MemTotal; FreePhysicalMemory = $memoire.MemAvailable }
+        }
+        'Win32_Processor' {
+            $charge = [double](Get-Content /proc/loadavg).Split(' ')[0]
+            [pscustomobject]@{ LoadPercentage = [math]::Min(100, [int](100 * $charge / [Environment]::ProcessorCount)) }
+        }
+        'Win32_StartupCommand' {
+            Get-ChildItem "$HOME/.config/autostart" -Filter *.desktop -ErrorAction SilentlyContinue | ForEach-Object { [pscustomobject]@{ Name = $_.BaseName } }
+        }
+        'Win32_InstalledWin32Program' { dpkg-query -W -f '${Package}\n' | ForEach-Object { [pscustomobject]@{ Name = $_ } } }
+        'AntiVirusProduct' {
+            # ClamAV s'il est installé : actif (0x1000) quand clamd tourne, pas à jour (0x10) sans signatures de la semaine.
+            if ("$(dpkg-query -W -f '${Status}' clamav 2>$null)" -notmatch 'ok installed') { return }
+            $etat = 0
+            if (Get-Process clamd -ErrorAction SilentlyContinue) { $etat += 0x1000 }
+            if (-not (Get-ChildItem /var/lib/clamav -ErrorAction SilentlyContinue | Where-Object LastWriteTime -gt (Get-Date).AddDays(-7))) { $etat += 0x10 }
+            [pscustomobject]@{ displayName = 'ClamAV'; productState = $etat }
+        }
+    }
+}
+
+# Get-WinEvent : pas de journal d'événements Windows ici, donc aucun événement.
+function Get-WinEvent { }
+
 $arguments = @($args | Select-Object -Skip 1)
 & $args[0] @arguments
 exit $LASTEXITCODE

@@ -18,16 +18,21 @@ verifie() { # verifie "ce qui est vérifié" commande...
   if "${@:2}"; then reussis=$((reussis + 1)); else rates=$((rates + 1)); echo "ÉCHEC : $1"; fi
 }
 
-# Attend une fenêtre par son titre exact et rend son numéro.
+# Attend une fenêtre affichée, par son titre exact, et rend son numéro.
 fenetre() {
-  for _ in $(seq 60); do xdotool search --name "^$1\$" 2>/dev/null | head -1 | grep . && return; sleep 1; done
+  for _ in $(seq 60); do xdotool search --onlyvisible --name "^$1\$" 2>/dev/null | head -1 | grep . && return; sleep 1; done
   return 1
 }
 
 # Installation silencieuse : valide la boîte de message du résultat, rend le code de sortie.
 silencieuse() {
   mono "$installateur" "$@" & local pid=$!
-  local w; w=$(fenetre 'Bilan de mon ordinateur') && xdotool windowfocus --sync "$w" && sleep 1 && xdotool key Return
+  for _ in $(seq 60); do
+    sleep 1
+    kill -0 $pid 2>/dev/null || break
+    xdotool search --onlyvisible --name '^Bilan de mon ordinateur$' windowfocus --sync key Return 2>/dev/null
+  done
+  kill $pid 2>/dev/null
   wait $pid
 }
 
@@ -56,6 +61,38 @@ w=$(fenetre 'Installer le Bilan de mon ordinateur') && xdotool windowfocus --syn
 verifie "fenêtre : « Ouvrir le Bilan » au succès" fenetre 'Ouvrir le Bilan' >/dev/null
 verifie "fenêtre : relié avec le code" grep -q '"code": "FEN-2"' "$entretien/suivi.json"
 kill $pid
+
+# Le Bilan installé (relié par la fenêtre), face au stand-in du serveur du suivi.
+port=$((20000 + RANDOM % 10000))
+export SUIVI_ADRESSE="http://127.0.0.1:$port/suivi"
+mkdir "$HOME/recu"
+setsid pwsh -NoProfile -File "$racine/stubs/suivi.ps1" -Port $port -Dossier "$HOME/recu" >/dev/null & serveur=$!
+for _ in $(seq 60); do (echo >"/dev/tcp/127.0.0.1/$port") 2>/dev/null && break; sleep 0.5; done
+bilan="$entretien/programme/Bilan de mon ordinateur.exe"
+touch -d '10 days ago' "$TMPDIR/vieux.tmp"
+touch "$TMPDIR/neuf.tmp"
+chrome="$HOME/.local/share/Google/Chrome/User Data/Default"
+mkdir -p "$chrome"
+echo '{"profile":{"content_settings":{"exceptions":{"notifications":{
+  "https://permis.example:443,*":{"setting":1},"https://bloque.example:443,*":{"setting":2}}}}}}' >"$chrome/Preferences"
+
+mono "$bilan" /auto >/dev/null
+verifie "/auto relié" test $? = 0
+verifie "/auto : un bilan reçu avec le code" test "$(grep -c '"code":"FEN-2"' "$HOME/recu/bilan.jsonl")" = 1
+verifie "/auto : neuf sujets" test "$(grep -o '"Sujet"' "$HOME/recu/bilan.jsonl" | wc -l)" = 9
+verifie "/auto : notifications à voir, un site" grep -qF \
+  '"Sujet":"Notifications","Etat":"à voir","Detail":"1 site(s) autorisé(s), https://permis.example:443"' "$HOME/recu/bilan.jsonl"
+verifie "/auto : vieux fichier temporaire supprimé" test ! -e "$TMPDIR/vieux.tmp"
+verifie "/auto : fichier temporaire récent gardé" test -e "$TMPDIR/neuf.tmp"
+
+mono "$bilan" /pouls >/dev/null
+verifie "/pouls relié" test $? = 0
+verifie "/pouls : les quatre mesures" grep -Eq \
+  '"processeur":[0-9.]+,"memoire":[0-9.]+,"disque":[0-9.]+,"antivirus":"(bon|à voir)","code":"FEN-2"' "$HOME/recu/pouls.jsonl"
+kill -- -$serveur
+wait $serveur 2>/dev/null
+mono "$bilan" /pouls >/dev/null
+verifie "/pouls, serveur arrêté : échec" test $? = 1
 
 echo "$reussis passed, $rates failed"
 [ "$rates" = 0 ]

@@ -3,7 +3,8 @@
 # fenetre.ps1 et pouls.ps1 reprennent ses fonctions en le chargeant (dot-source).
 param([switch]$Auto)
 [Console]::OutputEncoding = [Text.Encoding]::UTF8
-$Suivi = Join-Path ([Environment]::GetFolderPath('LocalApplicationData')) 'FenbeTix\Entretien\suivi.json'
+$Local = [Environment]::GetFolderPath('LocalApplicationData')
+$Suivi = Join-Path $Local 'FenbeTix\Entretien\suivi.json'
 
 # Un sujet du bilan : bon ou à voir, avec un court détail.
 function Sujet($nom, $bon, $detail) {
@@ -33,7 +34,7 @@ function Antivirus {
 # Sites autorisés (réglage 1) à afficher des notifications dans Chrome et Edge.
 function SitesNotifications {
     foreach ($navigateur in 'Google\Chrome', 'Microsoft\Edge') {
-        $preferences = Join-Path ([Environment]::GetFolderPath('LocalApplicationData')) "$navigateur\User Data\Default\Preferences"
+        $preferences = Join-Path $Local "$navigateur\User Data\Default\Preferences"
         if (-not (Test-Path -LiteralPath $preferences)) { continue }
         $sites = (Get-Content -LiteralPath $preferences -Raw -Encoding UTF8 | ConvertFrom-Json).profile.content_settings.exceptions.notifications
         if ($sites) { $sites.PSObject.Properties | Where-Object { $_.Value.setting -eq 1 } | ForEach-Object { $_.Name.Split(',')[0] } }
@@ -62,9 +63,9 @@ function Bilan {
 
 # Réparation : supprime les fichiers temporaires de plus de 7 jours (ceux qui résistent restent).
 function Reparer {
-    $nombre = 0; $octets = 0
+    $nombre = 0; $octets = 0; $limite = (Get-Date).AddDays(-7)
     $vieux = Get-ChildItem -LiteralPath ([IO.Path]::GetTempPath()) -File -Recurse -Force -ErrorAction SilentlyContinue |
-        Where-Object { $_.LastWriteTime -lt (Get-Date).AddDays(-7) }
+        Where-Object { $_.LastWriteTime -lt $limite }
     foreach ($fichier in $vieux) {
         try { Remove-Item -LiteralPath $fichier.FullName -Force -ErrorAction Stop; $nombre++; $octets += $fichier.Length } catch { }
     }
@@ -96,9 +97,8 @@ function Envoyer($chemin, $rapport) {
 }
 
 if ($MyInvocation.InvocationName -ne '.') {
-    if ($Auto) { $reparation = Reparer }
-    $sujets = @(Bilan)
-    if ($Auto) { $sujets += $reparation }
+    $reparation = @(if ($Auto) { Reparer }) # d'abord la réparation, puis la mesure
+    $sujets = @(Bilan) + $reparation
     $sujets | ForEach-Object { '{0} : {1} — {2}' -f $_.Sujet, $_.Etat, $_.Detail }
     if ($Auto) { Envoyer 'bilan' ([ordered]@{ sujets = $sujets }) }
     exit 0

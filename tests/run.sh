@@ -54,6 +54,9 @@ verifie "réinstallation sans code (aide déjà là)" test $? = 0
 verifie "suivi arrêté : plus de suivi.json" test ! -e "$entretien/suivi.json"
 verifie "suivi arrêté : plus de tâches" test ! -s "$HOME/.windows/taches.txt"
 
+silencieuse -Code 'TEST-3\' -Accord
+verifie "code finissant par \\ : relié avec ce code" grep -qF '"code": "TEST-3\\"' "$entretien/suivi.json"
+
 # Installation depuis la fenêtre : code, accord, bouton, puis « Ouvrir le Bilan » au succès.
 mono "$installateur" & pid=$!
 w=$(fenetre 'Installer le Bilan de mon ordinateur') && xdotool windowfocus --sync "$w" && sleep 1 &&
@@ -89,6 +92,8 @@ mono "$bilan" /pouls >/dev/null
 verifie "/pouls relié" test $? = 0
 verifie "/pouls : les quatre mesures" grep -Eq \
   '"processeur":[0-9.]+,"memoire":[0-9.]+,"disque":[0-9.]+,"antivirus":"(bon|à voir)","code":"FEN-2"' "$HOME/recu/pouls.jsonl"
+mono "$bilan" /pouls 'C:\Dossier\' >/dev/null
+verifie "/pouls : argument finissant par \\ transmis" test $? = 0
 kill -- -$serveur
 wait $serveur 2>/dev/null
 mono "$bilan" /pouls >/dev/null

@@ -7,8 +7,9 @@ using System.IO;
 static class Lanceur
 {
     // Entoure d'un seul jeu de guillemets : des guillemets imbriqués cassent
-    // l'analyse des arguments de Windows. On retire donc les guillemets du texte.
-    static string Guillemets(string a) { return "\"" + a.Replace("\"", "") + "\""; }
+    // l'analyse des arguments de Windows. On retire donc les guillemets du texte, et on double
+    // les barres obliques inverses finales, qui échapperaient sinon le guillemet fermant.
+    static string Guillemets(string a) { return "\"" + System.Text.RegularExpressions.Regex.Replace(a.Replace("\"", ""), @"\\+\z", "$0$0") + "\""; }
 
     [STAThread]
     static int Main(string[] args)

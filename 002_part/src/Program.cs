@@ -57,8 +57,9 @@ internal static class Installateur
         {
             // Mode silencieux : installation sans fenêtre.
             var dossier = Extraire();
+            // Barres obliques inverses finales doublées : sinon, elles échapperaient le guillemet fermant.
             var processus = Lancer(dossier, string.Join(" ", args.Select(a =>
-                a.StartsWith("-") ? a : "\"" + a.Replace("\"", "") + "\"")));
+                a.StartsWith("-") ? a : "\"" + System.Text.RegularExpressions.Regex.Replace(a.Replace("\"", ""), @"\\+\z", "$0$0") + "\"")));
             var sortie = processus.StandardOutput.ReadToEnd() + processus.StandardError.ReadToEnd();
             processus.WaitForExit();
             try { Directory.Delete(dossier, true); } catch { }

@@ -3,12 +3,12 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 mkdir -p build
-mcs -nologo -target:winexe -out:"build/Bilan de mon ordinateur.exe" 001_part/src/bilan.exe.cs
+mcs -nologo -target:winexe -out:"build/Bilan de mon ordinateur.exe" src/Bilan/bilan.exe.cs
 # L'installateur embarque installer.ps1, le Bilan et ses scripts, chacun sous son nom.
-ressources=(-resource:002_part/src/installer.ps1,installer.ps1
+ressources=(-resource:src/Installateur/installer.ps1,installer.ps1
   "-resource:build/Bilan de mon ordinateur.exe,Bilan de mon ordinateur.exe")
-for f in 001_part/src/*.ps1; do
+for f in src/Bilan/*.ps1; do
   [ -e "$f" ] && ressources+=("-resource:$f,$(basename "$f")")
 done
 mcs -nologo -target:winexe -r:System.Windows.Forms.dll -r:System.Drawing.dll \
-  -out:build/Installateur.exe "${ressources[@]}" 002_part/src/Program.cs
+  -out:build/Installateur.exe "${ressources[@]}" src/Installateur/Program.cs

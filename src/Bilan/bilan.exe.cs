@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 // Exécutable du bilan : il exécute la même logique
 // dans le powershell.exe installé sur le PC.
@@ -9,7 +11,7 @@ static class Lanceur
     // Entoure d'un seul jeu de guillemets : des guillemets imbriqués cassent
     // l'analyse des arguments de Windows. On retire donc les guillemets du texte, et on double
     // les barres obliques inverses finales, qui échapperaient sinon le guillemet fermant.
-    static string Guillemets(string a) { return "\"" + System.Text.RegularExpressions.Regex.Replace(a.Replace("\"", ""), @"\\+\z", "$0$0") + "\""; }
+    static string Guillemets(string a) { return "\"" + Regex.Replace(a.Replace("\"", ""), @"\\+\z", "$0$0") + "\""; }
 
     [STAThread]
     static int Main(string[] args)
@@ -25,9 +27,8 @@ static class Lanceur
 
         // Arguments starting with a dash stay bare so PowerShell reads them as parameter names;
         // all others are quoted as values.
-        string fin = string.Join(" ", System.Linq.Enumerable.Select(
-            System.Linq.Enumerable.Skip(args, auto ? 1 : 0),
-            a => a.StartsWith("-") ? a : Guillemets(a)));
+        string fin = string.Join(" ", args.Skip(auto ? 1 : 0)
+            .Select(a => a.StartsWith("-") ? a : Guillemets(a)));
 
         string ps = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System),
             @"WindowsPowerShell\v1.0\powershell.exe");

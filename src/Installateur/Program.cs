@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -59,7 +60,7 @@ internal static class Installateur
             var dossier = Extraire();
             // Barres obliques inverses finales doublées : sinon, elles échapperaient le guillemet fermant.
             var processus = Lancer(dossier, string.Join(" ", args.Select(a =>
-                a.StartsWith("-") ? a : "\"" + System.Text.RegularExpressions.Regex.Replace(a.Replace("\"", ""), @"\\+\z", "$0$0") + "\"")));
+                a.StartsWith("-") ? a : "\"" + Regex.Replace(a.Replace("\"", ""), @"\\+\z", "$0$0") + "\"")));
             var sortie = processus.StandardOutput.ReadToEnd() + processus.StandardError.ReadToEnd();
             processus.WaitForExit();
             try { Directory.Delete(dossier, true); } catch { }
@@ -161,7 +162,7 @@ internal static class Installateur
             journal.AccessibleName = "Déroulement de l'installation";
             panneau.Controls.Add(journal);
 
-            var g = Bouton("Ouvrir le Bilan", Vert, Encre); Copier(g, ouvrir);
+            var modele = Bouton("Ouvrir le Bilan", Vert, Encre); Copier(modele, ouvrir);
             ouvrir.Text = "Ouvrir le Bilan";
             ouvrir.Visible = false;
             panneau.Controls.Add(ouvrir);
